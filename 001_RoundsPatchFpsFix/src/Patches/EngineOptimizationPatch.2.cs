@@ -1,0 +1,631 @@
+using HarmonyLib;
+using UnityEngine;
+using UnityEngine.Scripting;
+using RoundsPatchFpsFix.Utils;
+using UnboundLib.GameModes;
+
+namespace RoundsPatchFpsFix.Patches
+{
+    /// <summary>
+    /// Settings applied from the main menu, and combat hooks that pause GC and logging. The three
+    /// flags are static, so they live for the whole process.
+    /// </summary>
+    [HarmonyPatch]
+    public static class EngineOptimizationPatch
+    {
+        /// <summary>
+        /// Only the first call logs; ApplyEngineSettings runs again each time the main menu loads.
+        /// </summary>
+        private static bool isLogged = false;
+        /// <summary>
+        /// Pairs each start with one end, so a second start or end never runs twice. This matters
+        /// because several end hooks can fire for one battle.
+        /// </summary>
+        private static bool isCombatActive = false;
+        private static bool hooksRegistered = false;
+
+        /// <summary>
+        /// Any exception is logged as a warning and never thrown. Settings set before the failure
+        /// stay applied.
+        /// </summary>
+        public static void ApplyEngineSettings()
+        {
+            try
+            {
+                // 1. Keep running in background
+                Application.runInBackground = true;
+                
+                // 2. Force VSync unlimited
+                QualitySettings.vSyncCount = 0;
+
+                // 3. Frame pacing: fixed 60 FPS cap or unlocked
+                if (FpsFixConfig.SmoothFramePacing != null && FpsFixConfig.SmoothFramePacing.Value)
+                {
+                    // The 60 FPS cap only takes effect because vSyncCount is 0; while VSync is on,
+                    // Unity ignores targetFrameRate.
+                    Application.targetFrameRate = 60; // Stable 60 FPS limit
+                }
+                else
+                {
+                    // -1 lets the platform choose the frame rate.
+                    Application.targetFrameRate = -1; // Unlimited (up to display refresh rate)
+                }
+
+                // 4. Configure internal Physics sync
+                if (FpsFixConfig.EnsurePhysicsStability != null && FpsFixConfig.EnsurePhysicsStability.Value)
+                {
+                    // These values apply only when the option is on. Turning it off later does not
+                    // put back the engine's earlier values.
+                    Physics2D.autoSyncTransforms = true;
+                    Physics2D.velocityIterations = 8;
+                    Physics2D.positionIterations = 3;
+                    Physics2D.reuseCollisionCallbacks = false;
+                }
+
+                // The log reads each config value at most once, so changing it later is not shown
+                // here.
+                if (!isLogged)
+                {
+                    isLogged = true;
+                    RoundsPatchFpsFixPlugin.Logger?.LogInfo($"[RoundsPatchFpsFix] Engine settings active: targetFPS={(FpsFixConfig.SmoothFramePacing?.Value == true ? "60 (stable)" : "unlocked")}, autoSyncTransforms=true, GC_CombatPause={(FpsFixConfig.PauseGcDuringCombat?.Value == true ? "ON" : "OFF")}, LogSilence={(FpsFixConfig.SilenceCombatLogSpam?.Value == true ? "ON" : "OFF")}, AudioLimiter={(FpsFixConfig.LimitAudioConcurrency?.Value == true ? "ON" : "OFF")}, RayCastNonAlloc={(FpsFixConfig.OptimizeRayCastTrails?.Value == true ? "ON" : "OFF")}, TrailOptimizer={(FpsFixConfig.OptimizeBulletTrails?.Value == true ? "ON" : "OFF")}.");
+                }
+            }
+            catch (System.Exception ex)
+            {
+                RoundsPatchFpsFixPlugin.Logger?.LogWarning($"[RoundsPatchFpsFix] Engine optimization note: {ex.Message}");
+            }
+        }
+
+        /// <summary>
+        /// Throttles are cleared before any optional step, so they reset even when GC and logging
+        /// are left alone.
+        /// </summary>
+        public static void OnBattleStart()
+        {
+            if (isCombatActive) return;
+            isCombatActive = true;
+
+            // Clear sonigon throttle ledger
+            AudioConcurrencyLimiterPatch.ResetThrottles();
+
+            // Disable the garbage collector during active combat if configured (avoids mid-combat GC stutter spikes)
+            if (FpsFixConfig.PauseGcDuringCombat != null && FpsFixConfig.PauseGcDuringCombat.Value)
+            {
+                // Setting the GC mode can throw on platforms that don't support it. The failure is
+                // swallowed so logging can still be silenced.
+                try
+                {
+                    GarbageCollector.GCMode = GarbageCollector.Mode.Disabled;
+                }
+                catch { }
+            }
+
+            // Silence Unity debug logging spam during battle
+            if (FpsFixConfig.SilenceCombatLogSpam != null && FpsFixConfig.SilenceCombatLogSpam.Value)
+            {
+                try
+                {
+                    Debug.unityLogger.logEnabled = false;
+                }
+                catch { }
+            }
+        }
+
+        /// <summary>
+        /// Logging is restored without checking the config. This way it comes back even if the
+        /// option changed during the battle.
+        /// </summary>
+        public static void OnBattleEnd()
+        {
+            if (!isCombatActive) return;
+            isCombatActive = false;
+
+            // Restore logger
+            try
+            {
+                Debug.unityLogger.logEnabled = true;
+            }
+            catch { }
+
+            // Re-enable and sweep garbage
+            DecalCleanupPatch.PurgeMapDebris();
+            // Throttles are cleared on both start and end, so an old ledger never carries into the
+            // menu or the next point.
+            AudioConcurrencyLimiterPatch.ResetThrottles();
+
+            // GC is re-enabled only while the option is still on. If it is turned off mid-battle,
+            // the collector stays disabled.
+            if (FpsFixConfig.PauseGcDuringCombat != null && FpsFixConfig.PauseGcDuringCombat.Value)
+            {
+                try
+                {
+                    GarbageCollector.GCMode = GarbageCollector.Mode.Enabled;
+                    // Runs a collection right away to clear the garbage built up while GC was
+                    // paused, while the game is between battles.
+                    System.GC.Collect();
+                }
+                catch { }
+            }
+        }
+
+        /// <summary>
+        /// Registers only once. The flag is set before AddHook, so a failed registration is never
+        /// tried again.
+        /// </summary>
+        public static void RegisterUnboundHooks()
+        {
+            if (hooksRegistered) return;
+            hooksRegistered = true;
+
+            try
+            {
+                // Hook battle start and end lifecycle events
+                GameModeManager.AddHook("BattleStart", OnBattleStartHook);
+                // PointEnd, RoundEnd and GameEnd all call the end handler. The isCombatActive
+                // check makes the later calls do nothing.
+                GameModeManager.AddHook("PointEnd", OnBattleEndHook);
+                GameModeManager.AddHook("RoundEnd", OnBattleEndHook);
+                GameModeManager.AddHook("GameEnd", OnBattleEndHook);
+
+                RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] UnboundLib battle lifecycle hooks registered.");
+            }
+            catch (System.Exception ex)
+            {
+                RoundsPatchFpsFixPlugin.Logger?.LogWarning($"[RoundsPatchFpsFix] Could not register UnboundLib hooks: {ex.Message}");
+            }
+        }
+
+        /// <summary>
+        /// UnboundLib hooks must return an IEnumerator. This one does its work at once and yields
+        /// nothing.
+        /// </summary>
+        private static System.Collections.IEnumerator OnBattleStartHook(IGameModeHandler gm)
+        {
+            OnBattleStart();
+            yield break;
+        }
+
+        private static System.Collections.IEnumerator OnBattleEndHook(IGameModeHandler gm)
+        {
+            OnBattleEnd();
+            yield break;
+        }
+
+        /// <summary>
+        /// Returning to the menu forces the end of any battle, then applies the settings again.
+        /// </summary>
+        [HarmonyPatch(typeof(MainMenuHandler), "Awake")]
+        [HarmonyPostfix]
+        public static void Postfix_MainMenu()
+        {
+            OnBattleEnd();
+            ApplyEngineSettings();
+        }
+    }
+
+    /// <summary>
+    /// Adds prefixes to other mods by type name, so a mod that isn't loaded is simply skipped. Each
+    /// flag makes its patch apply only once, even if Apply is called more than once.
+    /// </summary>
+    public static class ModSafetyFixesPatch
+    {
+        private static bool _isApplying = false;
+        private static bool _patchedRwfFollow = false;
+        private static bool _patchedWwcFollow = false;
+        private static bool _patchedRwfSpotlight = false;
+        private static bool _patchedUnboundColor = false;
+        private static bool _patchedGoBack = false;
+        private static bool _patchedDeckCustomization = false;
+        private static bool _patchedCardsPlus = false;
+        private static bool _patchedDemonicPact = false;
+        private static bool _patchedWWCPlasma = false;
+
+        public static void Apply(Harmony harmony)
+        {
+            // Blocks a nested Apply call; the finally block clears the flag.
+            if (harmony == null || _isApplying) return;
+            _isApplying = true;
+
+            try
+            {
+                // 1. RWF FollowPlayer Update Null Safety
+                try
+                {
+                    if (!_patchedRwfFollow)
+                    {
+                        var rwfType = AccessTools.TypeByName("RWF.UI.FollowPlayer");
+                        if (rwfType != null)
+                        {
+                            var updateMethod = AccessTools.Method(rwfType, "Update");
+                            // The name passed to GetMethod must match the private method's name
+                            // exactly. If it doesn't, GetMethod returns null and the patch is
+                            // skipped without any message.
+                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("FollowPlayer_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (updateMethod != null && postfix != null)
+                            {
+                                harmony.Patch(updateMethod, prefix: new HarmonyMethod(postfix));
+                                _patchedRwfFollow = true;
+                                RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] RWF FollowPlayer NRE safety patch applied.");
+                            }
+                        }
+                    }
+                }
+                catch { }
+
+                // 2. WWC FollowPlayer Update Null Safety
+                try
+                {
+                    if (!_patchedWwcFollow)
+                    {
+                        var wwcType = AccessTools.TypeByName("WWC.UI.FollowPlayer");
+                        if (wwcType != null)
+                        {
+                            var updateMethod = AccessTools.Method(wwcType, "Update");
+                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("FollowPlayer_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (updateMethod != null && postfix != null)
+                            {
+                                harmony.Patch(updateMethod, prefix: new HarmonyMethod(postfix));
+                                _patchedWwcFollow = true;
+                                RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] WWC FollowPlayer NRE safety patch applied.");
+                            }
+                        }
+                    }
+                }
+                catch { }
+
+                // 3. RWF PlayerSpotlight SetShadowOpacity Null Safety
+                try
+                {
+                    if (!_patchedRwfSpotlight)
+                    {
+                        var spotlightType = AccessTools.TypeByName("RWF.UI.PlayerSpotlight");
+                        if (spotlightType != null)
+                        {
+                            var setOpacityMethod = AccessTools.Method(spotlightType, "SetShadowOpacity");
+                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("Spotlight_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (setOpacityMethod != null && postfix != null)
+                            {
+                                harmony.Patch(setOpacityMethod, prefix: new HarmonyMethod(postfix));
+                                _patchedRwfSpotlight = true;
+                                RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] RWF PlayerSpotlight NRE safety patch applied.");
+                            }
+                        }
+                    }
+                }
+                catch { }
+
+                // 4. UnboundLib AssignColorID Bot/Null Safety
+                try
+                {
+                    if (!_patchedUnboundColor)
+                    {
+                        var extType = AccessTools.TypeByName("UnboundLib.Extensions.PlayerExtensions");
+                        if (extType != null)
+                        {
+                            var assignMethod = AccessTools.Method(extType, "AssignColorID");
+                            // This looks up a public method on another class, so the binding flags
+                            // differ from the other steps.
+                            var postfix = typeof(BotSafetyFixPatch).GetMethod("AssignColorID_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
+                            if (assignMethod != null && postfix != null)
+                            {
+                                harmony.Patch(assignMethod, prefix: new HarmonyMethod(postfix));
+                                _patchedUnboundColor = true;
+                                RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] UnboundLib AssignColorID safety patch applied.");
+                            }
+                        }
+                    }
+                }
+                catch { }
+
+                // 5. GoBack Update (InControl.InputManager.ActiveDevices NRE Guard)
+                try
+                {
+                    if (!_patchedGoBack)
+                    {
+                        var goBackMethod = AccessTools.Method(typeof(GoBack), "Update");
+                        var postfix = typeof(ModSafetyFixesPatch).GetMethod("GoBack_Update_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                        if (goBackMethod != null && postfix != null)
+                        {
+                            harmony.Patch(goBackMethod, prefix: new HarmonyMethod(postfix));
+                            _patchedGoBack = true;
+                            RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] GoBack.Update NRE safety patch applied.");
+                        }
+                    }
+                }
+                catch { }
+
+                // 6. DeckCustomization RarityUtils.GetThemeColor (CardChoice.instance.cardThemes NRE Guard)
+                try
+                {
+                    if (!_patchedDeckCustomization)
+                    {
+                        var rarityUtilsType = AccessTools.TypeByName("DeckCustomization.RarityUtils");
+                        if (rarityUtilsType != null)
+                        {
+                            var getThemeColorMethod = AccessTools.Method(rarityUtilsType, "GetThemeColor");
+                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("DeckCustomization_GetThemeColor_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (getThemeColorMethod != null && postfix != null)
+                            {
+                                harmony.Patch(getThemeColorMethod, prefix: new HarmonyMethod(postfix));
+                                _patchedDeckCustomization = true;
+                                RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] DeckCustomization GetThemeColor safety patch applied.");
+                            }
+                        }
+                    }
+                }
+                catch { }
+
+                // 7. CardsPlus CyberCardEffect.SetFont (transform.GetChild NRE Guard)
+                try
+                {
+                    if (!_patchedCardsPlus)
+                    {
+                        var cyberType = AccessTools.TypeByName("CardsPlusPlugin.Cards.Cyberpunk.CyberCardEffect");
+                        if (cyberType != null)
+                        {
+                            var setFontMethod = AccessTools.Method(cyberType, "SetFont");
+                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("CyberCardEffect_SetFont_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (setFontMethod != null && postfix != null)
+                            {
+                                harmony.Patch(setFontMethod, prefix: new HarmonyMethod(postfix));
+                                _patchedCardsPlus = true;
+                                RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] CardsPlus CyberCardEffect safety patch applied.");
+                            }
+                        }
+                    }
+                }
+                catch { }
+
+                // 8. DemonicPact & ModdingUtils PlayerPatchFullReset.Prefix (Player null guard)
+                try
+                {
+                    if (!_patchedDemonicPact)
+                    {
+                        var demonicPactType = AccessTools.TypeByName("DemonicPactPatch.PlayerPatchFullReset");
+                        var modUtilsType = AccessTools.TypeByName("ModdingUtils.Patches.PlayerPatchFullReset");
+                        
+                        // Both types have the same shape and can be patched by the same guard.
+                        // Either type can be null when its mod is missing.
+                        var targetTypes = new System.Type[] { demonicPactType, modUtilsType };
+                        var postfix = typeof(ModSafetyFixesPatch).GetMethod("DemonicPact_Prefix_Guard", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+
+                        foreach (var t in targetTypes)
+                        {
+                            if (t != null)
+                            {
+                                var prefixMethod = AccessTools.Method(t, "Prefix");
+                                if (prefixMethod != null && postfix != null)
+                                {
+                                    harmony.Patch(prefixMethod, prefix: new HarmonyMethod(postfix));
+                                    // The flag is set when any one target gets patched, so the
+                                    // other target is not tried on a later call.
+                                    _patchedDemonicPact = true;
+                                    RoundsPatchFpsFixPlugin.Logger?.LogInfo($"[RoundsPatchFpsFix] {t.FullName} safety patch applied.");
+                                }
+                            }
+                        }
+                    }
+                }
+                catch { }
+
+                // 9. WWC PlasmaWeapon_Mono.UpdateChargeBar (UnityEngine.UI.Image chargeImage NRE Guard)
+                try
+                {
+                    if (!_patchedWWCPlasma)
+                    {
+                        var plasmaType = AccessTools.TypeByName("WWC.MonoBehaviours.PlasmaWeapon_Mono");
+                        if (plasmaType != null)
+                        {
+                            var updateChargeBarMethod = AccessTools.Method(plasmaType, "UpdateChargeBar");
+                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("PlasmaWeapon_UpdateChargeBar_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (updateChargeBarMethod != null && postfix != null)
+                            {
+                                harmony.Patch(updateChargeBarMethod, prefix: new HarmonyMethod(postfix));
+                                _patchedWWCPlasma = true;
+                                RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] WWC PlasmaWeapon_Mono.UpdateChargeBar safety patch applied.");
+                            }
+                        }
+                    }
+                }
+                catch { }
+            }
+            catch (System.Exception ex)
+            {
+                RoundsPatchFpsFixPlugin.Logger?.LogWarning($"[RoundsPatchFpsFix] Mod safety fixes note: {ex.Message}");
+            }
+            finally
+            {
+                _isApplying = false;
+            }
+        }
+
+        /// <summary>
+        /// If "player" is a destroyed Unity object, the Unity null check treats it as null. The
+        /// follower then removes itself rather than throwing every frame. If the field is missing
+        /// or a lookup throws, the original runs.
+        /// </summary>
+        private static bool FollowPlayer_Prefix(Component __instance)
+        {
+            try
+            {
+                if (__instance == null) return false;
+                
+                var playerField = __instance.GetType().GetField("player", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+                if (playerField != null)
+                {
+                    var player = playerField.GetValue(__instance) as Object;
+                    if (player == null)
+                    {
+                        Object.Destroy(__instance.gameObject);
+                        return false;
+                    }
+                }
+            }
+            catch { }
+            return true;
+        }
+
+        /// <summary>
+        /// When the static BG is null, the original is skipped.
+        /// </summary>
+        private static bool Spotlight_Prefix()
+        {
+            try
+            {
+                var spotlightType = AccessTools.TypeByName("RWF.UI.PlayerSpotlight");
+                if (spotlightType != null)
+                {
+                    var bgProp = AccessTools.Property(spotlightType, "BG");
+                    if (bgProp != null)
+                    {
+                        var bg = bgProp.GetValue(null, null);
+                        if (bg == null)
+                        {
+                            return false;
+                        }
+                    }
+                }
+            }
+            catch { }
+            return true;
+        }
+
+        /// <summary>
+        /// Takes the place of GoBack.Update completely: it always returns false, so the original
+        /// never runs. Each device that pressed Action2 triggers the go-back action once. Escape
+        /// also triggers it.
+        /// </summary>
+        private static bool GoBack_Update_Prefix(GoBack __instance)
+        {
+            try
+            {
+                if (__instance == null) return false;
+
+                var activeDevices = InControl.InputManager.ActiveDevices;
+                if (activeDevices != null)
+                {
+                    for (int i = 0; i < activeDevices.Count; i++)
+                    {
+                        InControl.InputDevice device = activeDevices[i];
+                        if (device != null && device.Action2 != null && device.Action2.WasPressed)
+                        {
+                            __instance.goBackEvent?.Invoke();
+                            __instance.target?.Open();
+                        }
+                    }
+                }
+
+                if (UnityEngine.Input.GetKeyDown(KeyCode.Escape))
+                {
+                    __instance.goBackEvent?.Invoke();
+                    __instance.target?.Open();
+                }
+            }
+            catch { }
+            return false;
+        }
+
+        /// <summary>
+        /// Always takes the place of the original. If no matching theme is found, or the lookup
+        /// throws, the result is white.
+        /// </summary>
+        private static bool DeckCustomization_GetThemeColor_Prefix(CardThemeColor.CardThemeColorType theme, ref UnityEngine.Color __result)
+        {
+            try
+            {
+                if (CardChoice.instance != null && CardChoice.instance.cardThemes != null)
+                {
+                    for (int i = 0; i < CardChoice.instance.cardThemes.Length; i++)
+                    {
+                        var themeCol = CardChoice.instance.cardThemes[i];
+                        if (themeCol != null && themeCol.themeType == theme)
+                        {
+                            __result = themeCol.targetColor;
+                            return false;
+                        }
+                    }
+                }
+            }
+            catch { }
+
+            __result = UnityEngine.Color.white;
+            return false;
+        }
+
+        /// <summary>
+        /// Skips the original when there are no children, because GetChild would throw on an empty
+        /// transform.
+        /// </summary>
+        private static bool CyberCardEffect_SetFont_Prefix(Component __instance)
+        {
+            try
+            {
+                if (__instance == null || __instance.transform == null)
+                {
+                    return false;
+                }
+                if (__instance.transform.childCount <= 0)
+                {
+                    return false;
+                }
+            }
+            catch
+            {
+                return false;
+            }
+            return true;
+        }
+
+        private static bool DemonicPact_Prefix_Guard(Player __instance)
+        {
+            if (__instance == null || __instance.gameObject == null || __instance.data == null)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Tries to restore a missing gun from the parent CharacterData. The original runs only
+        /// when both the gun and the chargeImage are present.
+        /// </summary>
+        private static bool PlasmaWeapon_UpdateChargeBar_Prefix(UnityEngine.MonoBehaviour __instance)
+        {
+            try
+            {
+                if (__instance == null) return false;
+
+                var type = __instance.GetType();
+                
+                // Resolve or recover missing gun link from parent CharacterData
+                var gunField = AccessTools.Field(type, "gun");
+                Gun gun = gunField?.GetValue(__instance) as Gun;
+
+                var chargeImageField = AccessTools.Field(type, "chargeImage");
+                UnityEngine.UI.Image chargeImage = chargeImageField?.GetValue(__instance) as UnityEngine.UI.Image;
+
+                if (gun == null)
+                {
+                    var chargedDrop = __instance.GetComponentInParent<CharacterData>();
+                    if (chargedDrop != null && chargedDrop.weaponHandler != null && chargedDrop.weaponHandler.gun != null)
+                    {
+                        // Stores the recovered gun so later frames skip this search.
+                        gunField?.SetValue(__instance, chargedDrop.weaponHandler.gun);
+                        gun = chargedDrop.weaponHandler.gun;
+                    }
+                }
+
+                if (gun == null || chargeImage == null)
+                {
+                    return false;
+                }
+            }
+            catch
+            {
+                return false;
+            }
+
+            return true;
+        }
+    }
+}
