@@ -10,23 +10,14 @@ using RoundsPatchFpsFix.Utils;
 
 namespace RoundsPatchFpsFix
 {
-    /// <summary>
-    /// Declared as a soft dependency so the plugin loads with or without UnboundLib; every
-    /// UnboundLib call is kept behind the Start check.
-    /// </summary>
-    [BepInPlugin(ModId, ModName, ModVersion)]
-    [BepInProcess("Rounds.exe")]
-    [BepInDependency("com.willis.rounds.unbound", BepInDependency.DependencyFlags.SoftDependency)]
-    public class RoundsPatchFpsFixPlugin : BaseUnityPlugin
+    public partial class RoundsPatchFpsFixPlugin
     {
-        public const string ModId = "com.ralbenix.rounds.patchfpsfix";
-        public const string ModName = "RoundsPatchFpsFix";
-        public const string ModVersion = "1.0.7";
-
-        public static RoundsPatchFpsFixPlugin Instance { get; private set; }
-        public static BepInEx.Logging.ManualLogSource Logger { get; private set; }
-        public static HarmonyLib.Harmony HarmonyInstance { get; private set; }
-
+        /// <summary>
+        /// Each step has its own try, so a failure in config, patching or engine settings never
+        /// stops the steps after it. Config is bound first so the patches and engine settings read
+        /// real entries; if binding fails the entries stay null, and each reader treats null as its
+        /// own default.
+        /// </summary>
         private void Awake()
         {
             Instance = this;
@@ -62,9 +53,10 @@ namespace RoundsPatchFpsFix
                 return null;
             };
 
-            Logger.LogInfo("[RoundsPatchFpsFix] v1.0.7 initializing high-FPS acceleration pipeline...");
+            Logger.LogInfo($"[{ModName}] v{ModVersion} initializing high-FPS acceleration & performance pipeline...");
 
             // 1. Initialize configurations safely
+            // Initialize user configuration
             try
             {
                 // Each stage has its own try so a config failure still lets patches and engine
@@ -77,6 +69,7 @@ namespace RoundsPatchFpsFix
             }
 
             // 2. Apply Harmony patches safely
+            // Apply Harmony patches
             try
             {
                 // The Harmony id is the plugin id, so patches from this instance can be told apart
@@ -93,6 +86,7 @@ namespace RoundsPatchFpsFix
             }
 
             // 3. Apply engine settings safely
+            // Apply immediate engine targets
             try
             {
                 EngineOptimizationPatch.ApplyEngineSettings();
@@ -104,6 +98,8 @@ namespace RoundsPatchFpsFix
         }
 
         /// <summary>
+        /// This runs after Awake, so by now the chainloader has registered the other plugins and
+        /// the UnboundLib check can see them.
         /// Start runs after every plugin's Awake, so assemblies of mods loaded later exist by now
         /// for the second Apply call.
         /// </summary>
@@ -123,6 +119,7 @@ namespace RoundsPatchFpsFix
             {
                 // Both plugin ids are checked so either registration of UnboundLib turns on the
                 // menu.
+                // Either GUID counts as UnboundLib being present.
                 if (Chainloader.PluginInfos.ContainsKey("com.willis.rounds.unbound") || Chainloader.PluginInfos.ContainsKey("com.willis.rounds.unboundlib"))
                 {
                     // Register UnboundLib hooks safely at runtime
@@ -138,16 +135,6 @@ namespace RoundsPatchFpsFix
             {
                 Logger.LogWarning($"[RoundsPatchFpsFix] UnboundLib integration skipped: {ex.Message}");
             }
-        }
-
-        /// <summary>
-        /// NoInlining keeps UnboundLib types out of Start's body, so when UnboundLib is absent the
-        /// type load fails only on this call and is caught in Start.
-        /// </summary>
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
-        private void InitUnboundMenu()
-        {
-            UnboundMenuIntegration.Register();
         }
     }
 }

@@ -7,19 +7,15 @@ using Photon.Pun;
 namespace RoundsPatchFpsFix.Patches
 {
     [HarmonyPatch]
-    public static class BotSafetyFixPatch
+    public static partial class BotSafetyFixPatch
     {
-        /// <summary>
-        /// Starting at -10 makes the first press pass every cooldown.
-        /// </summary>
-        private static float _lastBotCreatedTime = -10f;
-        private static float _lastPlayerJoinTime = -10f;
-        private const float BotSpawnCooldown = 0.4f;
-        private const float PlayerJoinCooldown = 0.8f;
-
         // -----------------------------------------------------------------------
         // 1. Bot Creation (B Key) & Player Join (Space Key) Deduplication & Occupancy
         // -----------------------------------------------------------------------
+        /// <summary>
+        /// Priority.First runs this prefix early. Returning false skips the whole vanilla
+        /// LateUpdate for that frame, not only the join or spawn.
+        /// </summary>
         [HarmonyPatch(typeof(PlayerAssigner), "LateUpdate")]
         [HarmonyPrefix]
         [HarmonyPriority(Priority.First)]
@@ -29,14 +25,19 @@ namespace RoundsPatchFpsFix.Patches
             {
                 // Returning false skips PlayerAssigner.LateUpdate for the whole frame, including
                 // the sanitising loop at the end of this prefix.
+                // isPlaying decides whether the in-battle rule or the lobby rule applies to Space.
                 bool isPlaying = GameManager.instance != null && GameManager.instance.isPlaying;
                 float now = Time.realtimeSinceStartup;
 
                 // A. Cooldown gate on bot creation (B key)
+                // 1. Throttle bot/AI spawning (Key B) when key is pressed
                 if (Input.GetKeyDown(KeyCode.B))
                 {
                     // Real-time cooldown: a second B press within 0.4s skips this frame's assigner
                     // update.
+                    // The timestamp moves only when a press is allowed. Presses at 0.0, 0.3 and
+                    // 0.5 s: the second is skipped and the third is allowed, since 0.5 s have
+                    // passed since 0.0.
                     if (now - _lastBotCreatedTime < BotSpawnCooldown)
                     {
                         return false; // Block double spawn
@@ -45,13 +46,17 @@ namespace RoundsPatchFpsFix.Patches
                 }
 
                 // B. Player join guard (Space key)
+                // 2. Throttle keyboard player joining when Space is pressed
                 if (isPlaying)
                 {
                     // GetKey is true every frame while Space is held, so the cooldown restarts at
                     // every 0.8s pass while it stays held.
+                    // GetKey is true on every frame Space is held, so while it is held LateUpdate
+                    // runs at most once per 0.8 s.
                     if (Input.GetKey(KeyCode.Space))
                     {
                         // In-game already started: block join if character already spawned in round!
+                        // Prevent spawning duplicate players into active battles (index out of bounds crash)
                         if (HasPlayerSpawnedInGame())
                         {
                             return false; // Block join during active gameplay
@@ -66,8 +71,11 @@ namespace RoundsPatchFpsFix.Patches
                 else
                 {
                     // In Lobby: block if keyboard player has already joined selection or spawned
+                    // Role selection lobby: throttle join spam
                     if (Input.GetKey(KeyCode.Space))
                     {
+                        // In the lobby, Space is refused once any keyboard human is already
+                        // present.
                         if (HasKeyboardPlayerJoined(__instance))
                         {
                             return false; // Block double join from Space
@@ -94,164 +102,10 @@ namespace RoundsPatchFpsFix.Patches
             catch
             {
                 // Fully guarded
+                // Any exception above falls through to here, so vanilla LateUpdate runs.
             }
 
             return true;
-        }
-
-        /// <summary>
-        /// During play this returns true as soon as any player exists, whether human or bot.
-        /// </summary>
-        private static bool HasPlayerSpawnedInGame()
-        {
-            // Check if any player has already spawned in the game level
-            if (PlayerManager.instance != null && PlayerManager.instance.players != null && PlayerManager.instance.players.Count > 0)
-            {
-                return true;
-            }
-
-            // Check PlayerAssigner instance list
-            PlayerAssigner assigner = PlayerAssigner.instance;
-            if (assigner != null && assigner.players != null && assigner.players.Count > 0)
-            {
-                return true;
-            }
-
-            return false;
-        }
-
-        /// <summary>
-        /// Most checks use string component names so AI types missing at runtime give null and do
-        /// not fail to load.
-        /// </summary>
-        public static bool IsAI(CharacterData data)
-        {
-            if (data == null)
-            {
-                return false;
-            }
-            try
-            {
-                if (data.GetComponent("PlayerAIBase") != null) return true;
-                if (data.GetComponentInChildren<PlayerAI>() != null) return true;
-                if (data.GetComponentInChildren<PlayerAIZorro>() != null) return true;
-                if (data.GetComponent("PlayerAIDavid") != null) return true;
-                if (data.GetComponent("PlayerAIPhilip") != null) return true;
-                if (data.GetComponent("PlayerAIWilhelm") != null) return true;
-                if (data.GetComponent("PlayerAIPetter") != null) return true;
-
-                PlayerAPI api = data.GetComponent<PlayerAPI>();
-                if (api != null && api.enabled)
-                {
-                    return true;
-                }
-
-                // The bot mod is reached only by reflection, so the check adds no compile-time
-                // dependency; with that mod absent, extType is null.
-                Type extType = AccessTools.TypeByName("RoundsWithBots.Extensions.CharacterDataExtension");
-                if (extType != null)
-                {
-                    MethodInfo getMethod = AccessTools.Method(extType, "GetAdditionalData", new Type[] { typeof(CharacterData) });
-                    if (getMethod != null)
-                    {
-                        object extData = getMethod.Invoke(null, new object[] { data });
-                        if (extData != null)
-                        {
-                            PropertyInfo isBotProp = AccessTools.Property(extData.GetType(), "IsBot");
-                            // A cast failure or an invoke exception lands in the catch and the
-                            // result is false.
-                            if (isBotProp != null && (bool)isBotProp.GetValue(extData, null))
-                            {
-                                return true;
-                            }
-                        }
-                    }
-                }
-            }
-            catch { }
-
-            return false;
-        }
-
-        /// <summary>
-        /// Anything not AI and not moving a gamepad stick past 0.15 counts as keyboard, including a
-        /// gamepad player whose stick is at rest.
-        /// </summary>
-        public static bool IsKeyboardHuman(CharacterData data)
-        {
-            if (data == null)
-            {
-                return false;
-            }
-            // AI players are never keyboard humans
-            if (IsAI(data))
-            {
-                return false;
-            }
-
-            // If it has an active device with stick activity, it is a gamepad human!
-            if (data.playerActions != null && data.playerActions.Device != null && data.playerActions.Device != InControl.InputDevice.Null && data.playerActions.Aim != null)
-            {
-                if (data.playerActions.Aim.Vector.magnitude > 0.15f)
-                {
-                    return false;
-                }
-            }
-
-            // Treat as keyboard human
-            return true;
-        }
-
-        /// <summary>
-        /// Checks, in order, spawned players, the assigner's list and selection screens; the first
-        /// keyboard human found returns true.
-        /// </summary>
-        public static bool HasKeyboardPlayerJoined(PlayerAssigner assigner)
-        {
-            // Check PlayerManager active players
-            if (PlayerManager.instance != null && PlayerManager.instance.players != null)
-            {
-                for (int i = 0; i < PlayerManager.instance.players.Count; i++)
-                {
-                    Player apiPlyr = PlayerManager.instance.players[i];
-                    if (apiPlyr != null && apiPlyr.data != null && IsKeyboardHuman(apiPlyr.data))
-                    {
-                        return true;
-                    }
-                }
-            }
-
-            // Check PlayerAssigner list
-            if (assigner != null && assigner.players != null)
-            {
-                for (int i = 0; i < assigner.players.Count; i++)
-                {
-                    CharacterData cData = assigner.players[i];
-                    if (cData != null && IsKeyboardHuman(cData))
-                    {
-                        return true;
-                    }
-                }
-            }
-
-            // Check character selection instances
-            CharacterSelectionInstance[] instances = UnityEngine.Object.FindObjectsOfType<CharacterSelectionInstance>();
-            if (instances != null)
-            {
-                for (int i = 0; i < instances.Length; i++)
-                {
-                    CharacterSelectionInstance inst = instances[i];
-                    if (inst != null && inst.currentPlayer != null && inst.currentPlayer.data != null)
-                    {
-                        if (IsKeyboardHuman(inst.currentPlayer.data))
-                        {
-                            return true;
-                        }
-                    }
-                }
-            }
-
-            return false;
         }
 
         // -----------------------------------------------------------------------

@@ -6,8 +6,7 @@ using System.Reflection;
 
 namespace RoundsPatchFpsFix.Patches
 {
-    [HarmonyPatch]
-    public static class BotSafetyFixPatch
+    public static partial class BotSafetyFixPatch
     {
         /// <summary>
         /// Cooldowns are in seconds of real time, compared against Time.realtimeSinceStartup.
@@ -17,93 +16,24 @@ namespace RoundsPatchFpsFix.Patches
         /// <summary>
         /// Starting at -10 means the first press is never throttled, because now minus -10 is at
         /// least 10 seconds.
+        /// Starting at -10 makes the first press pass every cooldown.
         /// </summary>
         private static float _lastBotCreatedTime = -10f;
         private static float _lastPlayerJoinTime = -10f;
 
         /// <summary>
-        /// Priority.First runs this prefix early. Returning false skips the whole vanilla
-        /// LateUpdate for that frame, not only the join or spawn.
-        /// </summary>
-        [HarmonyPatch(typeof(PlayerAssigner), "LateUpdate")]
-        [HarmonyPrefix]
-        [HarmonyPriority(Priority.First)]
-        public static bool PlayerAssigner_LateUpdate_Prefix(PlayerAssigner __instance)
-        {
-            try
-            {
-                // isPlaying decides whether the in-battle rule or the lobby rule applies to Space.
-                bool inGame = GameManager.instance != null && GameManager.instance.isPlaying;
-                float now = Time.realtimeSinceStartup;
-
-                // 1. Throttle bot/AI spawning (Key B) when key is pressed
-                if (Input.GetKeyDown(KeyCode.B))
-                {
-                    // The timestamp moves only when a press is allowed. Presses at 0.0, 0.3 and
-                    // 0.5 s: the second is skipped and the third is allowed, since 0.5 s have
-                    // passed since 0.0.
-                    if (now - _lastBotCreatedTime < BotSpawnCooldown)
-                    {
-                        return false; // Skip spawning bots too quickly to prevent NRE
-                    }
-                    _lastBotCreatedTime = now;
-                }
-
-                // 2. Throttle keyboard player joining when Space is pressed
-                if (inGame)
-                {
-                    // GetKey is true on every frame Space is held, so while it is held LateUpdate
-                    // runs at most once per 0.8 s.
-                    if (Input.GetKey(KeyCode.Space))
-                    {
-                        // Prevent spawning duplicate players into active battles (index out of bounds crash)
-                        if (HasPlayerSpawnedInGame())
-                        {
-                            return false;
-                        }
-
-                        if (now - _lastPlayerJoinTime < PlayerJoinCooldown)
-                        {
-                            return false; // Skip throttled player joins
-                        }
-                        _lastPlayerJoinTime = now;
-                    }
-                }
-                else
-                {
-                    // Role selection lobby: throttle join spam
-                    if (Input.GetKey(KeyCode.Space))
-                    {
-                        // In the lobby, Space is refused once any keyboard human is already
-                        // present.
-                        if (HasKeyboardPlayerJoined(__instance))
-                        {
-                            return false;
-                        }
-                        if (now - _lastPlayerJoinTime < PlayerJoinCooldown)
-                        {
-                            return false;
-                        }
-                        _lastPlayerJoinTime = now;
-                    }
-                }
-            }
-            catch {}
-
-            // Any exception above falls through to here, so vanilla LateUpdate runs.
-            return true;
-        }
-
-        /// <summary>
         /// True when either PlayerManager or PlayerAssigner holds at least one player of any kind.
+        /// During play this returns true as soon as any player exists, whether human or bot.
         /// </summary>
         private static bool HasPlayerSpawnedInGame()
         {
+            // Check if any player has already spawned in the game level
             if (PlayerManager.instance != null && PlayerManager.instance.players != null && PlayerManager.instance.players.Count > 0)
             {
                 return true;
             }
 
+            // Check PlayerAssigner instance list
             PlayerAssigner assigner = PlayerAssigner.instance;
             if (assigner != null && assigner.players != null && assigner.players.Count > 0)
             {
@@ -116,6 +46,8 @@ namespace RoundsPatchFpsFix.Patches
         /// <summary>
         /// Any one match counts as AI. The string-based lookups avoid compile-time references to
         /// those component types.
+        /// Most checks use string component names so AI types missing at runtime give null and do
+        /// not fail to load.
         /// </summary>
         public static bool IsAI(CharacterData data)
         {
@@ -146,6 +78,8 @@ namespace RoundsPatchFpsFix.Patches
                 Type molderExtType = AccessTools.TypeByName("RoundsWithBots.Extensions.CharacterDataExtension");
                 // If RoundsWithBots is not loaded, TypeByName returns null and this check is
                 // skipped.
+                // The bot mod is reached only by reflection, so the check adds no compile-time
+                // dependency; with that mod absent, extType is null.
                 if (molderExtType != null)
                 {
                     MethodInfo getAdditionalMethod = AccessTools.Method(molderExtType, "GetAdditionalData", new Type[] { typeof(CharacterData) });
@@ -159,6 +93,8 @@ namespace RoundsPatchFpsFix.Patches
                             {
                                 // The cast expects IsBot to be a bool; any other type throws, and
                                 // the catch then returns false.
+                                // A cast failure or an invoke exception lands in the catch and the
+                                // result is false.
                                 bool isBot = (bool)isBotProp.GetValue(additionalData, null);
                                 if (isBot) return true;
                             }
@@ -174,18 +110,22 @@ namespace RoundsPatchFpsFix.Patches
         /// <summary>
         /// A "keyboard human" is any non-AI player without a real device showing aim input. A
         /// player whose device is InputDevice.Null always counts.
+        /// Anything not AI and not moving a gamepad stick past 0.15 counts as keyboard, including a
+        /// gamepad player whose stick is at rest.
         /// </summary>
         public static bool IsKeyboardHuman(CharacterData data)
         {
             if (data == null) return false;
 
             // If it's an AI or bot, it doesn't represent a human player
+            // AI players are never keyboard humans
             if (IsAI(data))
             {
                 return false;
             }
 
             // A human player with a real device and active aim input is not treated as keyboard
+            // If it has an active device with stick activity, it is a gamepad human!
             if (data.playerActions != null && data.playerActions.Device != null && data.playerActions.Device != InputDevice.Null && data.playerActions.Aim != null)
             {
                 // Aim must exceed 0.15 in magnitude. For example, (0.1, 0.1) has magnitude 0.141,
@@ -196,16 +136,20 @@ namespace RoundsPatchFpsFix.Patches
                 }
             }
 
+            // Treat as keyboard human
             return true;
         }
 
         /// <summary>
         /// Checks PlayerManager, then PlayerAssigner, then the lobby selection screens, and returns
         /// on the first keyboard human. It runs only on lobby frames with Space held.
+        /// Checks, in order, spawned players, the assigner's list and selection screens; the first
+        /// keyboard human found returns true.
         /// </summary>
         public static bool HasKeyboardPlayerJoined(PlayerAssigner assigner)
         {
             // Check currently active in-game players
+            // Check PlayerManager active players
             if (PlayerManager.instance != null && PlayerManager.instance.players != null)
             {
                 for (int i = 0; i < PlayerManager.instance.players.Count; i++)
@@ -219,6 +163,7 @@ namespace RoundsPatchFpsFix.Patches
             }
 
             // Check players in PlayerAssigner.players list
+            // Check PlayerAssigner list
             if (assigner != null && assigner.players != null)
             {
                 for (int i = 0; i < assigner.players.Count; i++)
@@ -232,6 +177,7 @@ namespace RoundsPatchFpsFix.Patches
             }
 
             // Check role selection lobby instances
+            // Check character selection instances
             var selectionScreens = UnityEngine.Object.FindObjectsOfType<CharacterSelectionInstance>();
             // FindObjectsOfType scans the scene on each call and returns only active objects.
             if (selectionScreens != null)
@@ -249,14 +195,6 @@ namespace RoundsPatchFpsFix.Patches
                 }
             }
             return false;
-        }
-
-        public static void AssignColorID_Prefix(Player instance, ref int colorID)
-        {
-            if (colorID < 0)
-            {
-                colorID = 0;
-            }
         }
     }
 }

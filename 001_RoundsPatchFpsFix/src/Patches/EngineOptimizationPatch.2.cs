@@ -11,7 +11,7 @@ namespace RoundsPatchFpsFix.Patches
     /// flags are static, so they live for the whole process.
     /// </summary>
     [HarmonyPatch]
-    public static class EngineOptimizationPatch
+    public static partial class EngineOptimizationPatch
     {
         /// <summary>
         /// Only the first call logs; ApplyEngineSettings runs again each time the main menu loads.
@@ -27,18 +27,24 @@ namespace RoundsPatchFpsFix.Patches
         /// <summary>
         /// Any exception is logged as a warning and never thrown. Settings set before the failure
         /// stay applied.
+        /// Called from Awake, menu toggles, game options and main menu load. Each call writes the
+        /// same values again.
         /// </summary>
         public static void ApplyEngineSettings()
         {
             try
             {
                 // 1. Keep running in background
+                // Keeps the game updating while unfocused.
                 Application.runInBackground = true;
                 
                 // 2. Force VSync unlimited
+                // Unity ignores targetFrameRate while vSyncCount is above 0, so vSync is switched
+                // off for both the 60 cap and unlocked.
                 QualitySettings.vSyncCount = 0;
 
                 // 3. Frame pacing: fixed 60 FPS cap or unlocked
+                // Smooth frame pacing config check
                 if (FpsFixConfig.SmoothFramePacing != null && FpsFixConfig.SmoothFramePacing.Value)
                 {
                     // The 60 FPS cap only takes effect because vSyncCount is 0; while VSync is on,
@@ -48,10 +54,13 @@ namespace RoundsPatchFpsFix.Patches
                 else
                 {
                     // -1 lets the platform choose the frame rate.
+                    // Default to unlocked framerate (-1) to prevent frame pacing jitter, micro-stutters, and compositors conflicts
                     Application.targetFrameRate = -1; // Unlimited (up to display refresh rate)
                 }
 
                 // 4. Configure internal Physics sync
+                // Restore Box2D / Unity 2D physics stability and bullet penetration fix
+                // Massive speedup (Iterations 1 -> 2) causes tunneling & scenery penetration bugs at 450+ FPS under Linux.
                 if (FpsFixConfig.EnsurePhysicsStability != null && FpsFixConfig.EnsurePhysicsStability.Value)
                 {
                     // These values apply only when the option is on. Turning it off later does not
@@ -64,6 +73,7 @@ namespace RoundsPatchFpsFix.Patches
 
                 // The log reads each config value at most once, so changing it later is not shown
                 // here.
+                // Logs only on the first call; later calls change settings without logging.
                 if (!isLogged)
                 {
                     isLogged = true;
@@ -79,6 +89,8 @@ namespace RoundsPatchFpsFix.Patches
         /// <summary>
         /// Throttles are cleared before any optional step, so they reset even when GC and logging
         /// are left alone.
+        /// isCombatActive pairs start and end: a repeated start is ignored, and of RoundEnd and
+        /// GameEnd only the first end acts.
         /// </summary>
         public static void OnBattleStart()
         {
@@ -87,6 +99,13 @@ namespace RoundsPatchFpsFix.Patches
 
             // Clear sonigon throttle ledger
             AudioConcurrencyLimiterPatch.ResetThrottles();
+
+            try
+            {
+                // A generation-0 collection right before the fight clears short-lived garbage.
+                System.GC.Collect(0, System.GCCollectionMode.Optimized);
+            }
+            catch { }
 
             // Disable the garbage collector during active combat if configured (avoids mid-combat GC stutter spikes)
             if (FpsFixConfig.PauseGcDuringCombat != null && FpsFixConfig.PauseGcDuringCombat.Value)
@@ -105,6 +124,7 @@ namespace RoundsPatchFpsFix.Patches
             {
                 try
                 {
+                    // This turns off all Unity logging, not only bullet logs, until OnBattleEnd.
                     Debug.unityLogger.logEnabled = false;
                 }
                 catch { }
@@ -121,6 +141,8 @@ namespace RoundsPatchFpsFix.Patches
             isCombatActive = false;
 
             // Restore logger
+            // Logging is restored on every end, even if the silencer was turned off during the
+            // battle.
             try
             {
                 Debug.unityLogger.logEnabled = true;
@@ -128,6 +150,7 @@ namespace RoundsPatchFpsFix.Patches
             catch { }
 
             // Re-enable and sweep garbage
+            // Purge leftover physics & wall decals from the match
             DecalCleanupPatch.PurgeMapDebris();
             // Throttles are cleared on both start and end, so an old ledger never carries into the
             // menu or the next point.
@@ -140,12 +163,20 @@ namespace RoundsPatchFpsFix.Patches
                 try
                 {
                     GarbageCollector.GCMode = GarbageCollector.Mode.Enabled;
-                    // Runs a collection right away to clear the garbage built up while GC was
-                    // paused, while the game is between battles.
-                    System.GC.Collect();
                 }
                 catch { }
             }
+
+            try
+            {
+                // Runs a collection right away to clear the garbage built up while GC was
+                // paused, while the game is between battles.
+                // The full collection and asset unload happen at round end, so that pause falls
+                // outside the fight.
+                System.GC.Collect();
+                Resources.UnloadUnusedAssets();
+            }
+            catch { }
         }
 
         /// <summary>
@@ -160,6 +191,8 @@ namespace RoundsPatchFpsFix.Patches
             try
             {
                 // Hook battle start and end lifecycle events
+                // Hooks expect coroutines; the wrappers do their work at once and then yield
+                // break.
                 GameModeManager.AddHook("BattleStart", OnBattleStartHook);
                 // PointEnd, RoundEnd and GameEnd all call the end handler. The isCombatActive
                 // check makes the later calls do nothing.
@@ -198,6 +231,8 @@ namespace RoundsPatchFpsFix.Patches
         [HarmonyPostfix]
         public static void Postfix_MainMenu()
         {
+            // Loading the main menu counts as a battle end, so logging comes back on if a match
+            // was left mid-battle.
             OnBattleEnd();
             ApplyEngineSettings();
         }
@@ -576,9 +611,12 @@ namespace RoundsPatchFpsFix.Patches
             return true;
         }
 
-        private static bool DemonicPact_Prefix_Guard(Player __instance)
+        /// <summary>
+        /// The targets are static, so the player is their first argument (__0), not __instance.
+        /// </summary>
+        private static bool DemonicPact_Prefix_Guard(Player __0)
         {
-            if (__instance == null || __instance.gameObject == null || __instance.data == null)
+            if (__0 == null || __0.gameObject == null || __0.data == null)
             {
                 return false;
             }
