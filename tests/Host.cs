@@ -26,7 +26,9 @@ namespace RoundsPatchFpsFix.Tests
 
         private static RoundsPatchFpsFixPlugin Load()
         {
-            Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "fpsfix-tests-" + Guid.NewGuid().ToString("N"), "BepInEx", "config");
+            Paths.ConfigPath = Path.Combine(AppContext.BaseDirectory, "BepInEx", "config");
+            Directory.CreateDirectory(Paths.ConfigPath);
+            File.Delete(ConfigFilePath);
             Unbound unbound = new GameObject("UnboundLib").AddComponent<Unbound>();
             Chainloader.PluginInfos[unbound.Info.Metadata.GUID] = unbound.Info;
             GameObject manager = new GameObject("BepInEx_Manager");
@@ -34,6 +36,22 @@ namespace RoundsPatchFpsFix.Tests
             Chainloader.PluginInfos[RoundsPatchFpsFixPlugin.ModId] = plugin.Info;
             manager.SendMessage("Start");
             return plugin;
+        }
+
+        /// <summary>
+        /// Holds the key while the action runs.
+        /// </summary>
+        public static void Hold(KeyCode key, Action action)
+        {
+            Input.SetKey(key, true);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Input.SetKey(key, false);
+            }
         }
 
         /// <summary>
