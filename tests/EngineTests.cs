@@ -1,5 +1,8 @@
+using System.Reflection;
 using RoundsPatchFpsFix.Patches;
 using RoundsPatchFpsFix.Utils;
+using Sonigon;
+using Sonigon.Internal;
 using UnboundLib.GameModes;
 using UnityEngine;
 using UnityEngine.Scripting;
@@ -132,6 +135,35 @@ namespace RoundsPatchFpsFix.Tests
             QualitySettings.pixelLightCount = 8;
             new GameObject("MainMenu").AddComponent<MainMenuHandler>();
             Assert.Equal(4, QualitySettings.pixelLightCount);
+        }
+
+        [Fact]
+        public void NullConfig_LimiterCleanupAndTrailsRun_SilencingGcPauseAndPacingOff()
+        {
+            foreach (PropertyInfo entry in typeof(FpsFixConfig).GetProperties()) entry.SetValue(null, null);
+            try
+            {
+                Application.targetFrameRate = 60;
+                EngineOptimizationPatch.ApplyEngineSettings();
+                Assert.Equal(-1, Application.targetFrameRate);
+
+                GameModeManager.TriggerHook("BattleStart");
+                Assert.True(Debug.unityLogger.logEnabled);
+                Assert.Equal(GarbageCollector.Mode.Enabled, GarbageCollector.GCMode);
+                SoundManagerData sound = new SoundManagerData();
+                SoundEvent shot = new SoundEvent();
+                for (int i = 0; i < 3; i++) sound.PlaySoundEvent(shot);
+                Assert.Equal(2, sound.played.Count);
+                Assert.Equal(0.2f, MapTests.StartTrail(1f, 0.02f).time);
+                GameObject impact = new GameObject("Impact");
+                impact.AddComponent<RemoveAfterSeconds>();
+                GameModeManager.TriggerHook("RoundEnd");
+                Assert.True(impact == null);
+            }
+            finally
+            {
+                FpsFixConfig.Initialize(Host.Plugin.Config);
+            }
         }
     }
 }

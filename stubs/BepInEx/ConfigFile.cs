@@ -35,10 +35,13 @@ namespace BepInEx.Configuration
         public string ConfigFilePath { get; }
 
         /// <summary>
-        /// A value already stored under section and key is used; otherwise the default.
+        /// An entry already bound is returned; else a value already stored under section and key is
+        /// used, or the default.
         /// </summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
+            ConfigEntryBase bound = entries.Find(e => e.Section == section && e.Key == key);
+            if (bound != null) return (ConfigEntry<T>)bound;
             ConfigEntry<T> entry = new ConfigEntry<T>(this, section, key, description, defaultValue);
             if (stored.TryGetValue(section + "." + key, out string text))
             {
