@@ -206,7 +206,6 @@ public class MainCam : MonoBehaviour
 
 public class RemoveAfterSeconds : MonoBehaviour
 {
-    public float seconds = 3f;
 }
 
 public class DestructibleBoxDestruction : MonoBehaviour
@@ -264,9 +263,7 @@ public class CardThemeColor
     public enum CardThemeColorType
     {
         DestructiveRed,
-        FirepowerYellow,
-        DefensiveBlue,
-        TechWhite
+        DefensiveBlue
     }
 
     public CardThemeColorType themeType;

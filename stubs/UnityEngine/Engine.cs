@@ -37,7 +37,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None,
         A,
         B,
         D,
@@ -124,8 +123,6 @@ namespace UnityEngine
         }
 
         public static Color white => new Color(1f, 1f, 1f, 1f);
-
-        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
     public struct Vector2
@@ -149,8 +146,7 @@ namespace UnityEngine.Scripting
         public enum Mode
         {
             Disabled,
-            Enabled,
-            Manual
+            Enabled
         }
 
         public static Mode GCMode { get; set; } = Mode.Enabled;
