@@ -76,6 +76,8 @@ namespace RoundsPatchFpsFix.Tests
             Assert.False(Debug.unityLogger.logEnabled);
             Assert.Equal(GarbageCollector.Mode.Disabled, GarbageCollector.GCMode);
 
+            // Turned off mid-battle, the collector still comes back at the end.
+            FpsFixConfig.PauseGcDuringCombat.Value = false;
             GameModeManager.TriggerHook("PointEnd");
 
             Assert.True(Debug.unityLogger.logEnabled);

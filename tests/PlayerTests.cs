@@ -15,14 +15,13 @@ namespace RoundsPatchFpsFix.Tests
             _ = Host.Plugin;
         }
 
-        internal static CharacterData NewPlayer(InputDevice device = null, float aim = 0f)
+        internal static CharacterData NewPlayer(InputDevice device = null)
         {
             GameObject go = new GameObject("Player");
             CharacterData data = go.AddComponent<CharacterData>();
             data.input = go.AddComponent<GeneralInput>();
             data.input.inputType = GeneralInput.InputType.Controller;
             data.playerActions = new PlayerActions { Device = device };
-            data.playerActions.Aim.Vector = new Vector2(aim, aim);
             go.AddComponent<Player>();
             return data;
         }
@@ -50,13 +49,13 @@ namespace RoundsPatchFpsFix.Tests
         }
 
         [Fact]
-        public void IsKeyboardHuman_UnlessAiOrStickMoved()
+        public void IsKeyboardHuman_UnlessAiOrRealDevice()
         {
             InputDevice pad = new InputDevice();
 
             Assert.True(BotSafetyFixPatch.IsKeyboardHuman(NewPlayer()));
-            Assert.True(BotSafetyFixPatch.IsKeyboardHuman(NewPlayer(pad, 0.1f)));
-            Assert.False(BotSafetyFixPatch.IsKeyboardHuman(NewPlayer(pad, 0.5f)));
+            Assert.True(BotSafetyFixPatch.IsKeyboardHuman(NewPlayer(InputDevice.Null)));
+            Assert.False(BotSafetyFixPatch.IsKeyboardHuman(NewPlayer(pad)));
             CharacterData ai = NewPlayer();
             ai.gameObject.AddComponent<PlayerAPI>();
             Assert.False(BotSafetyFixPatch.IsKeyboardHuman(ai));
@@ -67,9 +66,9 @@ namespace RoundsPatchFpsFix.Tests
         public void CharacterSelection_KeyboardHumanGetsKeyboardAndNoDevice()
         {
             CharacterSelectionInstance keyboard = new GameObject("Selection").AddComponent<CharacterSelectionInstance>();
-            keyboard.currentPlayer = NewPlayer(new InputDevice()).GetComponent<Player>();
+            keyboard.currentPlayer = NewPlayer(InputDevice.Null).GetComponent<Player>();
             CharacterSelectionInstance pad = new GameObject("Selection").AddComponent<CharacterSelectionInstance>();
-            pad.currentPlayer = NewPlayer(new InputDevice(), 0.5f).GetComponent<Player>();
+            pad.currentPlayer = NewPlayer(new InputDevice()).GetComponent<Player>();
 
             Host.Hold(KeyCode.Space, () =>
             {
@@ -81,6 +80,7 @@ namespace RoundsPatchFpsFix.Tests
             Assert.Equal(GeneralInput.InputType.Keyboard, keyboard.currentPlayer.data.input.inputType);
             Assert.True(keyboard.isReady);
             Assert.NotNull(pad.currentPlayer.data.playerActions.Device);
+            Assert.Equal(GeneralInput.InputType.Controller, pad.currentPlayer.data.input.inputType);
             Object.Destroy(keyboard.gameObject);
             Object.Destroy(pad.gameObject);
         }
@@ -90,7 +90,7 @@ namespace RoundsPatchFpsFix.Tests
         {
             MainCam.instance = null;
             Camera camera = new GameObject("Camera").AddComponent<Camera>();
-            CharacterData data = NewPlayer(new InputDevice());
+            CharacterData data = NewPlayer(InputDevice.Null);
             data.input.controlledElseWhere = true;
 
             data.input.Update();
@@ -103,9 +103,10 @@ namespace RoundsPatchFpsFix.Tests
         }
 
         [Fact]
-        public void GeneralInput_LeavesAiAndRemotePlayersAlone()
+        public void GeneralInput_LeavesAiRemoteAndGamepadPlayersAlone()
         {
             InputDevice pad = new InputDevice();
+            CharacterData local = NewPlayer(pad);
             CharacterData ai = NewPlayer(pad);
             ai.gameObject.AddComponent<PlayerAPI>();
             CharacterData remote = NewPlayer(pad);
@@ -116,6 +117,7 @@ namespace RoundsPatchFpsFix.Tests
             {
                 ai.input.Update();
                 remote.input.Update();
+                local.input.Update();
             }
             finally
             {
@@ -126,6 +128,8 @@ namespace RoundsPatchFpsFix.Tests
             Assert.Same(pad, ai.playerActions.Device);
             Assert.Equal(GeneralInput.InputType.Controller, remote.input.inputType);
             Assert.Same(pad, remote.playerActions.Device);
+            Assert.Equal(GeneralInput.InputType.Controller, local.input.inputType);
+            Assert.Same(pad, local.playerActions.Device);
         }
     }
 
@@ -152,18 +156,25 @@ namespace RoundsPatchFpsFix.Tests
         [Fact]
         public void Lobby_OneKeyboardJoin_BotOnB_EveryPlayerSanitised()
         {
+            // A gamepad player with its stick at rest is already in.
+            InputDevice device = new InputDevice();
+            CharacterData pad = PlayerTests.NewPlayer(device);
+            assigner.players.Add(pad);
+
             Frame(KeyCode.Space);
             Frame(KeyCode.Space);
-            Assert.Single(assigner.players);
-            Frame(KeyCode.B);
             Assert.Equal(2, assigner.players.Count);
+            Frame(KeyCode.B);
+            Assert.Equal(3, assigner.players.Count);
 
             assigner.LateUpdate();
 
-            CharacterData keyboard = assigner.players[0];
+            CharacterData keyboard = assigner.players[1];
             Assert.Null(keyboard.playerActions.Device);
             Assert.Equal(GeneralInput.InputType.Keyboard, keyboard.input.inputType);
-            Assert.Same(InputDevice.Null, assigner.players[1].playerActions.Device);
+            Assert.Same(InputDevice.Null, assigner.players[2].playerActions.Device);
+            Assert.Same(device, pad.playerActions.Device);
+            Assert.Equal(GeneralInput.InputType.Controller, pad.input.inputType);
         }
 
         [Fact]

@@ -172,14 +172,11 @@ namespace RoundsPatchFpsFix.Patches
                 return;
             }
 
-            // Keyboard detection: if Aim is moving, it is a gamepad player!
+            // Keyboard detection: with a real device, it is a gamepad player!
             if (data.playerActions != null && data.playerActions.Device != null && data.playerActions.Device != InControl.InputDevice.Null && data.playerActions.Aim != null)
             {
-                if (data.playerActions.Aim.Vector.magnitude > 0.15f)
-                {
-                    // Pure Gamepad human, DO NOT strip the device
-                    return;
-                }
+                // Pure Gamepad human, DO NOT strip the device
+                return;
             }
 
             if (data.input != null)
@@ -244,14 +241,11 @@ namespace RoundsPatchFpsFix.Patches
                 // set it.
                 __instance.controlledElseWhere = false;
 
-                // Keyboard detection: if Aim is moving, it is a gamepad player!
+                // Keyboard detection: with a real device, it is a gamepad player!
                 if (data.playerActions != null && data.playerActions.Device != null && data.playerActions.Device != InControl.InputDevice.Null && data.playerActions.Aim != null)
                 {
-                    if (data.playerActions.Aim.Vector.magnitude > 0.15f)
-                    {
-                        // Pure Gamepad human, skip keyboard override
-                        return;
-                    }
+                    // Pure Gamepad human, skip keyboard override
+                    return;
                 }
 
                 if (data.playerActions == null)

@@ -108,10 +108,9 @@ namespace RoundsPatchFpsFix.Patches
         }
 
         /// <summary>
-        /// A "keyboard human" is any non-AI player without a real device showing aim input. A
-        /// player whose device is InputDevice.Null always counts.
-        /// Anything not AI and not moving a gamepad stick past 0.15 counts as keyboard, including a
-        /// gamepad player whose stick is at rest.
+        /// A "keyboard human" is any non-AI player without a real device. A player whose device is
+        /// InputDevice.Null always counts.
+        /// A gamepad player counts as a gamepad player whether its stick moves or is at rest.
         /// </summary>
         public static bool IsKeyboardHuman(CharacterData data)
         {
@@ -124,16 +123,11 @@ namespace RoundsPatchFpsFix.Patches
                 return false;
             }
 
-            // A human player with a real device and active aim input is not treated as keyboard
-            // If it has an active device with stick activity, it is a gamepad human!
+            // A human player with a real device is not treated as keyboard
+            // If it has an active device, it is a gamepad human!
             if (data.playerActions != null && data.playerActions.Device != null && data.playerActions.Device != InputDevice.Null && data.playerActions.Aim != null)
             {
-                // Aim must exceed 0.15 in magnitude. For example, (0.1, 0.1) has magnitude 0.141,
-                // so that player still counts as keyboard.
-                if (data.playerActions.Aim.Vector.magnitude > 0.15f)
-                {
-                    return false; // Player has moved their mouse! Exempt from keyboard throttle checks
-                }
+                return false; // Exempt from keyboard throttle checks
             }
 
             // Treat as keyboard human

@@ -156,9 +156,9 @@ namespace RoundsPatchFpsFix.Patches
             // menu or the next point.
             AudioConcurrencyLimiterPatch.ResetThrottles();
 
-            // GC is re-enabled only while the option is still on. If it is turned off mid-battle,
-            // the collector stays disabled.
-            if (FpsFixConfig.PauseGcDuringCombat != null && FpsFixConfig.PauseGcDuringCombat.Value)
+            // GC is re-enabled whenever it was paused, even if the option was turned off
+            // mid-battle.
+            if (GarbageCollector.GCMode == GarbageCollector.Mode.Disabled)
             {
                 try
                 {
