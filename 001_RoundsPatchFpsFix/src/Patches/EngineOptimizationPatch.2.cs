@@ -156,16 +156,13 @@ namespace RoundsPatchFpsFix.Patches
             // menu or the next point.
             AudioConcurrencyLimiterPatch.ResetThrottles();
 
-            // GC is re-enabled whenever it was paused, even if the option was turned off
-            // mid-battle.
-            if (GarbageCollector.GCMode == GarbageCollector.Mode.Disabled)
+            // GC is re-enabled without checking the config, so it comes back even if the option
+            // was turned off mid-battle.
+            try
             {
-                try
-                {
-                    GarbageCollector.GCMode = GarbageCollector.Mode.Enabled;
-                }
-                catch { }
+                GarbageCollector.GCMode = GarbageCollector.Mode.Enabled;
             }
+            catch { }
 
             try
             {
