@@ -75,14 +75,14 @@ namespace RoundsPatchFpsFix.Patches
                 if (api != null && api.enabled) return true;
 
                 // Method D: Check RoundsWithBots additional data extension via reflection
-                Type molderExtType = AccessTools.TypeByName("RoundsWithBots.Extensions.CharacterDataExtension");
+                Type extType = AccessTools.TypeByName("RoundsWithBots.Extensions.CharacterDataExtension");
                 // If RoundsWithBots is not loaded, TypeByName returns null and this check is
                 // skipped.
                 // The bot mod is reached only by reflection, so the check adds no compile-time
                 // dependency; with that mod absent, extType is null.
-                if (molderExtType != null)
+                if (extType != null)
                 {
-                    MethodInfo getAdditionalMethod = AccessTools.Method(molderExtType, "GetAdditionalData", new Type[] { typeof(CharacterData) });
+                    MethodInfo getAdditionalMethod = AccessTools.Method(extType, "GetAdditionalData", new Type[] { typeof(CharacterData) });
                     if (getAdditionalMethod != null)
                     {
                         object additionalData = getAdditionalMethod.Invoke(null, new object[] { data });

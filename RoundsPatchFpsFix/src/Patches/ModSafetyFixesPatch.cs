@@ -40,10 +40,10 @@ namespace RoundsPatchFpsFix.Patches
                             // The name passed to GetMethod must match the private method's name
                             // exactly. If it doesn't, GetMethod returns null and the patch is
                             // skipped without any message.
-                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("FollowPlayer_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-                            if (updateMethod != null && postfix != null)
+                            var prefix = typeof(ModSafetyFixesPatch).GetMethod("FollowPlayer_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (updateMethod != null && prefix != null)
                             {
-                                harmony.Patch(updateMethod, prefix: new HarmonyMethod(postfix));
+                                harmony.Patch(updateMethod, prefix: new HarmonyMethod(prefix));
                                 _patchedRwfFollow = true;
                                 RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] RWF FollowPlayer NRE safety patch applied.");
                             }
@@ -61,10 +61,10 @@ namespace RoundsPatchFpsFix.Patches
                         if (wwcType != null)
                         {
                             var updateMethod = AccessTools.Method(wwcType, "Update");
-                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("FollowPlayer_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-                            if (updateMethod != null && postfix != null)
+                            var prefix = typeof(ModSafetyFixesPatch).GetMethod("FollowPlayer_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (updateMethod != null && prefix != null)
                             {
-                                harmony.Patch(updateMethod, prefix: new HarmonyMethod(postfix));
+                                harmony.Patch(updateMethod, prefix: new HarmonyMethod(prefix));
                                 _patchedWwcFollow = true;
                                 RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] WWC FollowPlayer NRE safety patch applied.");
                             }
@@ -82,10 +82,10 @@ namespace RoundsPatchFpsFix.Patches
                         if (spotlightType != null)
                         {
                             var setOpacityMethod = AccessTools.Method(spotlightType, "SetShadowOpacity");
-                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("Spotlight_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-                            if (setOpacityMethod != null && postfix != null)
+                            var prefix = typeof(ModSafetyFixesPatch).GetMethod("Spotlight_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (setOpacityMethod != null && prefix != null)
                             {
-                                harmony.Patch(setOpacityMethod, prefix: new HarmonyMethod(postfix));
+                                harmony.Patch(setOpacityMethod, prefix: new HarmonyMethod(prefix));
                                 _patchedRwfSpotlight = true;
                                 RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] RWF PlayerSpotlight NRE safety patch applied.");
                             }
@@ -105,10 +105,10 @@ namespace RoundsPatchFpsFix.Patches
                             var assignMethod = AccessTools.Method(extType, "AssignColorID");
                             // This looks up a public method on another class, so the binding flags
                             // differ from the other steps.
-                            var postfix = typeof(BotSafetyFixPatch).GetMethod("AssignColorID_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
-                            if (assignMethod != null && postfix != null)
+                            var prefix = typeof(BotSafetyFixPatch).GetMethod("AssignColorID_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
+                            if (assignMethod != null && prefix != null)
                             {
-                                harmony.Patch(assignMethod, prefix: new HarmonyMethod(postfix));
+                                harmony.Patch(assignMethod, prefix: new HarmonyMethod(prefix));
                                 _patchedUnboundColor = true;
                                 RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] UnboundLib AssignColorID safety patch applied.");
                             }
@@ -123,10 +123,10 @@ namespace RoundsPatchFpsFix.Patches
                     if (!_patchedGoBack)
                     {
                         var goBackMethod = AccessTools.Method(typeof(GoBack), "Update");
-                        var postfix = typeof(ModSafetyFixesPatch).GetMethod("GoBack_Update_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-                        if (goBackMethod != null && postfix != null)
+                        var prefix = typeof(ModSafetyFixesPatch).GetMethod("GoBack_Update_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                        if (goBackMethod != null && prefix != null)
                         {
-                            harmony.Patch(goBackMethod, prefix: new HarmonyMethod(postfix));
+                            harmony.Patch(goBackMethod, prefix: new HarmonyMethod(prefix));
                             _patchedGoBack = true;
                             RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] GoBack.Update NRE safety patch applied.");
                         }
@@ -143,10 +143,10 @@ namespace RoundsPatchFpsFix.Patches
                         if (rarityUtilsType != null)
                         {
                             var getThemeColorMethod = AccessTools.Method(rarityUtilsType, "GetThemeColor");
-                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("DeckCustomization_GetThemeColor_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-                            if (getThemeColorMethod != null && postfix != null)
+                            var prefix = typeof(ModSafetyFixesPatch).GetMethod("DeckCustomization_GetThemeColor_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (getThemeColorMethod != null && prefix != null)
                             {
-                                harmony.Patch(getThemeColorMethod, prefix: new HarmonyMethod(postfix));
+                                harmony.Patch(getThemeColorMethod, prefix: new HarmonyMethod(prefix));
                                 _patchedDeckCustomization = true;
                                 RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] DeckCustomization GetThemeColor safety patch applied.");
                             }
@@ -164,10 +164,10 @@ namespace RoundsPatchFpsFix.Patches
                         if (cyberType != null)
                         {
                             var setFontMethod = AccessTools.Method(cyberType, "SetFont");
-                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("CyberCardEffect_SetFont_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-                            if (setFontMethod != null && postfix != null)
+                            var prefix = typeof(ModSafetyFixesPatch).GetMethod("CyberCardEffect_SetFont_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (setFontMethod != null && prefix != null)
                             {
-                                harmony.Patch(setFontMethod, prefix: new HarmonyMethod(postfix));
+                                harmony.Patch(setFontMethod, prefix: new HarmonyMethod(prefix));
                                 _patchedCardsPlus = true;
                                 RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] CardsPlus CyberCardEffect safety patch applied.");
                             }
@@ -187,16 +187,16 @@ namespace RoundsPatchFpsFix.Patches
                         // Both types have the same shape and can be patched by the same guard.
                         // Either type can be null when its mod is missing.
                         var targetTypes = new System.Type[] { demonicPactType, modUtilsType };
-                        var postfix = typeof(ModSafetyFixesPatch).GetMethod("DemonicPact_Prefix_Guard", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                        var prefix = typeof(ModSafetyFixesPatch).GetMethod("DemonicPact_Prefix_Guard", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
 
                         foreach (var t in targetTypes)
                         {
                             if (t != null)
                             {
                                 var prefixMethod = AccessTools.Method(t, "Prefix");
-                                if (prefixMethod != null && postfix != null)
+                                if (prefixMethod != null && prefix != null)
                                 {
-                                    harmony.Patch(prefixMethod, prefix: new HarmonyMethod(postfix));
+                                    harmony.Patch(prefixMethod, prefix: new HarmonyMethod(prefix));
                                     // The flag is set when any one target gets patched, so the
                                     // other target is not tried on a later call.
                                     _patchedDemonicPact = true;
@@ -217,10 +217,10 @@ namespace RoundsPatchFpsFix.Patches
                         if (plasmaType != null)
                         {
                             var updateChargeBarMethod = AccessTools.Method(plasmaType, "UpdateChargeBar");
-                            var postfix = typeof(ModSafetyFixesPatch).GetMethod("PlasmaWeapon_UpdateChargeBar_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-                            if (updateChargeBarMethod != null && postfix != null)
+                            var prefix = typeof(ModSafetyFixesPatch).GetMethod("PlasmaWeapon_UpdateChargeBar_Prefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                            if (updateChargeBarMethod != null && prefix != null)
                             {
-                                harmony.Patch(updateChargeBarMethod, prefix: new HarmonyMethod(postfix));
+                                harmony.Patch(updateChargeBarMethod, prefix: new HarmonyMethod(prefix));
                                 _patchedWWCPlasma = true;
                                 RoundsPatchFpsFixPlugin.Logger?.LogInfo("[RoundsPatchFpsFix] WWC PlasmaWeapon_Mono.UpdateChargeBar safety patch applied.");
                             }
@@ -409,12 +409,12 @@ namespace RoundsPatchFpsFix.Patches
 
                 if (gun == null)
                 {
-                    var chargedDrop = __instance.GetComponentInParent<CharacterData>();
-                    if (chargedDrop != null && chargedDrop.weaponHandler != null && chargedDrop.weaponHandler.gun != null)
+                    var characterData = __instance.GetComponentInParent<CharacterData>();
+                    if (characterData != null && characterData.weaponHandler != null && characterData.weaponHandler.gun != null)
                     {
                         // Stores the recovered gun so later frames skip this search.
-                        gunField?.SetValue(__instance, chargedDrop.weaponHandler.gun);
-                        gun = chargedDrop.weaponHandler.gun;
+                        gunField?.SetValue(__instance, characterData.weaponHandler.gun);
+                        gun = characterData.weaponHandler.gun;
                     }
                 }
 
