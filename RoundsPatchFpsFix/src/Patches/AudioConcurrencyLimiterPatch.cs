@@ -48,7 +48,7 @@ namespace RoundsPatchFpsFix.Patches
                 }
 
                 // Keyed by the SoundEvent's instance ID, so each sound event has its own budget.
-                int eventId = ((UnityEngine.Object)soundEvent).GetInstanceID();
+                int eventId = soundEvent.GetInstanceID();
                 // realtimeSinceStartup ignores timeScale, so the window is wall-clock time even in
                 // slow motion.
                 float now = Time.realtimeSinceStartup;
