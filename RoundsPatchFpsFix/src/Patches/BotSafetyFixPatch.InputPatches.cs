@@ -10,7 +10,7 @@ namespace RoundsPatchFpsFix.Patches
     public static partial class BotSafetyFixPatch
     {
         // -----------------------------------------------------------------------
-        // 1. Bot Creation (B Key) & Player Join (Space Key) Deduplication & Occupancy
+        // Bot Creation (B Key) & Player Join (Space Key) Deduplication & Occupancy
         // -----------------------------------------------------------------------
         /// <summary>
         /// Priority.First runs this prefix early. Returning false skips the whole vanilla
@@ -29,8 +29,8 @@ namespace RoundsPatchFpsFix.Patches
                 bool isPlaying = GameManager.instance != null && GameManager.instance.isPlaying;
                 float now = Time.realtimeSinceStartup;
 
-                // A. Cooldown gate on bot creation (B key)
-                // 1. Throttle bot/AI spawning (Key B) when key is pressed
+                // Cooldown gate on bot creation (B key)
+                // Throttle bot/AI spawning (Key B) when key is pressed
                 if (Input.GetKeyDown(KeyCode.B))
                 {
                     // Real-time cooldown: a second B press within 0.4s skips this frame's assigner
@@ -45,8 +45,8 @@ namespace RoundsPatchFpsFix.Patches
                     _lastBotCreatedTime = now;
                 }
 
-                // B. Player join guard (Space key)
-                // 2. Throttle keyboard player joining when Space is pressed
+                // Player join guard (Space key)
+                // Throttle keyboard player joining when Space is pressed
                 if (isPlaying)
                 {
                     // GetKey is true every frame while Space is held, so the cooldown restarts at
@@ -88,7 +88,7 @@ namespace RoundsPatchFpsFix.Patches
                     }
                 }
 
-                // C. Continuous active cleanup of player actions keys/mouse binding states
+                // Continuous active cleanup of player actions keys/mouse binding states
                 if (__instance != null && __instance.players != null)
                 {
                     // Runs every frame on every assigned player, so each device change made by the
@@ -109,7 +109,7 @@ namespace RoundsPatchFpsFix.Patches
         }
 
         // -----------------------------------------------------------------------
-        // 2. Character Selection keyboard input normalisation & InControl Cleanup
+        // Character Selection keyboard input normalisation & InControl Cleanup
         // -----------------------------------------------------------------------
         [HarmonyPatch(typeof(CharacterSelectionInstance), "Update")]
         [HarmonyPrefix]
@@ -140,7 +140,7 @@ namespace RoundsPatchFpsFix.Patches
         }
 
         // -----------------------------------------------------------------------
-        // 4. AssignColorID Safety Patch (negative ColorID guard)
+        // AssignColorID Safety Patch (negative ColorID guard)
         // -----------------------------------------------------------------------
         public static void AssignColorID_Prefix(Player instance, ref int colorID)
         {
@@ -219,7 +219,7 @@ namespace RoundsPatchFpsFix.Patches
         }
 
         // -----------------------------------------------------------------------
-        // 3. GeneralInput.Update() dynamic per-frame inputType sync & MainCam Guard
+        // GeneralInput.Update() dynamic per-frame inputType sync & MainCam Guard
         // -----------------------------------------------------------------------
         [HarmonyPatch(typeof(GeneralInput), "Update")]
         [HarmonyPrefix]
